@@ -17,7 +17,7 @@ namespace Stubs
         private readonly string password;
 
         /// <summary>
-        /// Given a user name, every request must carry these credentials as the bare Base64
+        /// Given a user name, every request must carry these credentials in a Basic
         /// Authorization header, or it is answered 401.
         /// </summary>
         public RestService(string prefix, string userName = null, string password = null)
@@ -86,10 +86,13 @@ namespace Stubs
             if (userName == null)
                 return true;
 
+            if (credentials == null || !credentials.StartsWith("Basic "))
+                return false;
+
             string user, pass;
             try
             {
-                BasicAuthenticationHelper.Decode(credentials, out user, out pass);
+                BasicAuthenticationHelper.Decode(credentials.Substring(6), out user, out pass);
             }
             catch (ArgumentNullException)
             {

@@ -26,10 +26,10 @@ namespace EvleTo.Tests
         public void BasicCredentialsRoundTrip()
         {
             string userName, password;
-            BasicAuthenticationHelper.Decode(BasicAuthenticationHelper.Encode("anna", "pä55"), out userName, out password);
+            BasicAuthenticationHelper.Decode(BasicAuthenticationHelper.Encode("anna", "pä:55"), out userName, out password);
 
             Assert.Equal("anna", userName);
-            Assert.Equal("pä55", password);
+            Assert.Equal("pä:55", password);
         }
 
         [Fact]
@@ -142,7 +142,7 @@ namespace EvleTo.Tests
 
         [Theory]
         [InlineData("not base64!")]
-        [InlineData("YTpiOmM=")]
+        [InlineData("YWJj")]
         public void DecodeRejectsBadCredentials(string credentials)
         {
             string userName, password;

@@ -31,7 +31,7 @@ namespace EvleTo.Authentication
               System.Text.Encoding.UTF8.GetString(credentialsByteArray, 0, credentialsByteArray.Length);
 
             string[] arCredentials =
-                credentialsString.Split(':');
+                credentialsString.Split(new[] { ':' }, 2);
 
             if (arCredentials.Length != 2)
                 throw new ArgumentNullException("Authorization", "Missing information");

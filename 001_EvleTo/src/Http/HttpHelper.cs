@@ -209,7 +209,7 @@ namespace EvleTo.Http
 
             try
             {
-                var postStream = state.Request.EndGetRequestStream(asyncResult);
+                using var postStream = state.Request.EndGetRequestStream(asyncResult);
 
                 // Bodies reaching here are never empty, because SendRequest already routes empty
                 // bodies elsewhere.
@@ -289,7 +289,7 @@ namespace EvleTo.Http
             if (password == null)
                 password = string.Empty;
 
-            request.Headers[HttpRequestHeader.Authorization] = BasicAuthenticationHelper.Encode(userName, password);
+            request.Headers[HttpRequestHeader.Authorization] = "Basic " + BasicAuthenticationHelper.Encode(userName, password);
         }
 
         /// <summary>
@@ -300,10 +300,17 @@ namespace EvleTo.Http
         {
             var stream = response.GetResponseStream();
             var sr = new StreamReader(stream);
-            var resp = sr.ReadToEnd();
-            stream.Close();
-            sr.Close();
-            response.Close();
+            string resp;
+            try
+            {
+                resp = sr.ReadToEnd();
+            }
+            finally
+            {
+                stream.Close();
+                sr.Close();
+                response.Close();
+            }
             return resp;
         }
         #endregion

@@ -89,12 +89,12 @@ namespace EvleTo.Rx.Http
                                                   (asynccallback, iasyncresult) => stream.BeginWrite(buf, 0, buf.Length, asynccallback, iasyncresult), 
                                                   r2 => stream.EndWrite(r2)) })
             .SelectMany(r => r.write(), 
-                        (r, s) => new {r.stream, write = s})
+                        (r, s) => { r.stream.Close(); return new {r.stream, write = s}; })
             .Select(r => new {r, response = Observable.FromAsyncPattern<WebResponse>(request.BeginGetResponse, r2 => request.EndGetResponse(r2))})
             .SelectMany(r => r.response(), 
                         (r, response) => response.WebResponseAsString());
-      // The request stream is never closed after the write, and the response text is produced only
-      // after EndWrite completes.
+      // The request stream is closed after the write, and the response text is produced only after
+      // EndWrite completes.
       return result;
     }
     #endregion
