@@ -8,8 +8,8 @@ namespace EvleTo.Authentication
     {
         public static string Encode(string userName, string password)
         {
-            var byteResult = userName + ":" + password;
-            var credential = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(byteResult));
+            var credentials = userName + ":" + password;
+            var credential = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(credentials));
 
             return credential;
         }

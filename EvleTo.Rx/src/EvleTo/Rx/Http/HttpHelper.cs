@@ -86,7 +86,7 @@ namespace EvleTo.Rx.Http
       // body.
       var result = Observable.FromAsyncPattern<Stream>(request.BeginGetRequestStream, r1 => request.EndGetRequestStream(r1))()
             .Select(stream => new { stream, write = Observable.FromAsyncPattern(
-                                                  (asynccallback, iasyncresult) => stream.BeginWrite(buf, 0, buf.Length, asynccallback, iasyncresult), 
+                                                  (callback, state) => stream.BeginWrite(buf, 0, buf.Length, callback, state), 
                                                   r2 => stream.EndWrite(r2)) })
             .SelectMany(r => r.write(), 
                         (r, s) => { r.stream.Close(); return new {r.stream, write = s}; })
