@@ -9,9 +9,7 @@ namespace EvleTo.Authentication
         public static string Encode(string userName, string password)
         {
             var credentials = userName + ":" + password;
-            var credential = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(credentials));
-
-            return credential;
+            return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(credentials));
         }
 
         public static void Decode(string credentials, out string userName, out string password)
@@ -38,8 +36,6 @@ namespace EvleTo.Authentication
 
             userName = arCredentials[0];
             password = arCredentials[1];
-
-            return;
         }
     }
 }

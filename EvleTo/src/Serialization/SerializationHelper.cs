@@ -22,8 +22,7 @@ namespace EvleTo.Serialization
         {
             using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(graph)))
             {
-                var obj = objectReader.Invoke(stream);
-                return obj;
+                return objectReader.Invoke(stream);
             }
         }
         
@@ -54,9 +53,7 @@ namespace EvleTo.Serialization
                 // stream by default.
                 StreamReader reader = new StreamReader(memoryStream, Encoding.UTF8);
 
-                string jsonString = reader.ReadToEnd();
-
-                return jsonString;
+                return reader.ReadToEnd();
             }
         }
 
@@ -96,15 +93,13 @@ namespace EvleTo.Serialization
         public static T ReadObjectFromXmlStream<T>(Stream s)
         {
             var dcs = new DataContractSerializer(typeof(T));
-            var obj = dcs.ReadObject(s);
-            return (T)obj;
+            return (T)dcs.ReadObject(s);
         }
 
         public static T ReadObjectFromJsonStream<T>(Stream s)
         {
             var ser = new DataContractJsonSerializer(typeof(T));
-            var obj = ser.ReadObject(s);
-            return (T)obj;
+            return (T)ser.ReadObject(s);
         }
 
         /// <summary>

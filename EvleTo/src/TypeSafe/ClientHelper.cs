@@ -22,8 +22,7 @@ namespace EvleTo.TypeSafe
 
         public static void Put(this Uri uri, Action handler, Action<Exception> errorHandler, Action<HttpWebRequest> headerHandler = null)
         {
-            var h = EnsureEmptyResultHandler(errorHandler, handler);
-            HttpHelper.Put(uri, h, errorHandler, headerHandler);
+            HttpHelper.Put(uri, EnsureEmptyResultHandler(errorHandler, handler), errorHandler, headerHandler);
         }
 
         /// <summary>
@@ -51,26 +50,17 @@ namespace EvleTo.TypeSafe
         {
             // Serializing happens before anything is sent, so a serializer failure throws to the
             // caller and no request goes out.
-            var res = serializer(body);
-            var h = EnsureEmptyResultHandler (errorHandler, handler);
-
-            HttpHelper.Put (uri, res, h, errorHandler, headerHandler);
+            HttpHelper.Put (uri, serializer(body), EnsureEmptyResultHandler(errorHandler, handler), errorHandler, headerHandler);
         }
 
         public static void PutXml<BODY>(this Uri uri, BODY body, Action handler, Action<Exception> errorHandler, Action<HttpWebRequest> headerHandler = null)
         {
-            var res = body.SerializeXml ();
-            var h = EnsureEmptyResultHandler(errorHandler, handler);
-
-            HttpHelper.PutXml (uri, res, h, errorHandler, headerHandler);
+            HttpHelper.PutXml (uri, body.SerializeXml(), EnsureEmptyResultHandler(errorHandler, handler), errorHandler, headerHandler);
         }
 
         public static void PutJson<BODY>(this Uri uri, BODY body, Action handler, Action<Exception> errorHandler, Action<HttpWebRequest> headerHandler = null)
         {
-            var res = body.SerializeJson ();
-            var h = EnsureEmptyResultHandler(errorHandler, handler);
-
-            HttpHelper.PutJson (uri, res, h, errorHandler, headerHandler);
+            HttpHelper.PutJson (uri, body.SerializeJson(), EnsureEmptyResultHandler(errorHandler, handler), errorHandler, headerHandler);
         }
 
         /// <summary>
@@ -190,26 +180,17 @@ namespace EvleTo.TypeSafe
         /// </summary>
         public static void Post<BODY>(this Uri uri, BODY body, Action handler, Action<Exception> errorHandler, Func<BODY, string> serializer, Action<HttpWebRequest> headerHandler = null)
         {
-            var res = serializer(body);
-            var h = EnsureEmptyResultHandler (errorHandler, handler);
-
-            HttpHelper.Post (uri, res, h, errorHandler, headerHandler);
+            HttpHelper.Post (uri, serializer(body), EnsureEmptyResultHandler(errorHandler, handler), errorHandler, headerHandler);
         }
 
         public static void PostXml<BODY>(this Uri uri, BODY body, Action handler, Action<Exception> errorHandler, Action<HttpWebRequest> headerHandler = null)
         {
-            var res = body.SerializeXml ();
-            var h = EnsureEmptyResultHandler(errorHandler, handler);
-
-            HttpHelper.PostXml (uri, res, h, errorHandler, headerHandler);
+            HttpHelper.PostXml (uri, body.SerializeXml(), EnsureEmptyResultHandler(errorHandler, handler), errorHandler, headerHandler);
         }
 
         public static void PostJson<BODY>(this Uri uri, BODY body, Action handler, Action<Exception> errorHandler, Action<HttpWebRequest> headerHandler = null)
         {
-            var res = body.SerializeJson ();
-            var h = EnsureEmptyResultHandler(errorHandler, handler);
-
-            HttpHelper.PostJson (uri, res, h, errorHandler, headerHandler);
+            HttpHelper.PostJson (uri, body.SerializeJson(), EnsureEmptyResultHandler(errorHandler, handler), errorHandler, headerHandler);
         }
 
         public static void Post<RESULT>(this Uri uri, Action<RESULT> handler, Action<Exception> errorHandler, Func<string, RESULT> deserializer, Action<HttpWebRequest> headerHandler = null)
@@ -333,9 +314,7 @@ namespace EvleTo.TypeSafe
         /// </summary>
         public static void Delete(this Uri uri, Action handler = null, Action<Exception> errorHandler = null, Action<HttpWebRequest> headerHandler = null)
         {
-            var h = EnsureEmptyResultHandler(errorHandler, handler);
-
-            HttpHelper.Delete(uri, h, errorHandler, headerHandler);
+            HttpHelper.Delete(uri, EnsureEmptyResultHandler(errorHandler, handler), errorHandler, headerHandler);
         }
         #endregion
 

@@ -22,9 +22,7 @@ namespace EvleTo.Rx.Http
     public static IObservable<string> Post(this Uri uri, string body, Action<HttpWebRequest> headerHandler = null)
     {
       var request = EvleTo.Http.HttpHelper.GetRequest(uri, "POST", headerHandler);
-      var result = PrepareBody(body, request);
-
-      return result;
+      return PrepareBody(body, request);
     }
 
     /// <summary> simple POST method. </summary>
@@ -44,9 +42,7 @@ namespace EvleTo.Rx.Http
     public static IObservable<string> PostXml(this Uri uri, string body, Action<HttpWebRequest> headerHandler = null)
     {
       var request = EvleTo.Http.HttpHelper.GetXmlRequest(uri, "POST", true, headerHandler);
-      var result = PrepareBody(body, request);
-
-      return result;
+      return PrepareBody(body, request);
     }
 
     /// <summary> simple POST method serializing the response body implicitly. </summary>
@@ -57,9 +53,7 @@ namespace EvleTo.Rx.Http
     public static IObservable<string> PostJson(this Uri uri, string body, Action<HttpWebRequest> headerHandler = null)
     {
       var request = EvleTo.Http.HttpHelper.GetJsonRequest(uri, "POST", true, headerHandler);
-      var result = PrepareBody(body, request);
-
-      return result;
+      return PrepareBody(body, request);
     }
     #endregion
 
@@ -84,7 +78,9 @@ namespace EvleTo.Rx.Http
       // The steps run in a fixed order: open the request stream, write all bytes, and only then
       // ask for the response. Requesting the response earlier would send the request without its
       // body.
-      var result = Observable.FromAsyncPattern<Stream>(request.BeginGetRequestStream, r1 => request.EndGetRequestStream(r1))()
+      // The request stream is closed after the write, and the response text is produced only after
+      // EndWrite completes.
+      return Observable.FromAsyncPattern<Stream>(request.BeginGetRequestStream, r1 => request.EndGetRequestStream(r1))()
             .Select(stream => new { stream, write = Observable.FromAsyncPattern(
                                                   (callback, state) => stream.BeginWrite(buf, 0, buf.Length, callback, state), 
                                                   r2 => stream.EndWrite(r2)) })
@@ -93,9 +89,6 @@ namespace EvleTo.Rx.Http
             .Select(r => new {r, response = Observable.FromAsyncPattern<WebResponse>(request.BeginGetResponse, r2 => request.EndGetResponse(r2))})
             .SelectMany(r => r.response(), 
                         (r, response) => response.WebResponseAsString());
-      // The request stream is closed after the write, and the response text is produced only after
-      // EndWrite completes.
-      return result;
     }
     #endregion
 
@@ -110,9 +103,8 @@ namespace EvleTo.Rx.Http
       var request = EvleTo.Http.HttpHelper.GetRequest(uri, "GET", headerHandler);
       // The request object is created once when Get is called, but the FromAsyncPattern call
       // starts it immediately. Subscribing twice would reuse that same request.
-      var result = Observable.FromAsyncPattern<WebResponse>(request.BeginGetResponse, request.EndGetResponse)()
+      return Observable.FromAsyncPattern<WebResponse>(request.BeginGetResponse, request.EndGetResponse)()
         .Select(r => r.WebResponseAsString());
-      return result;
     }
 
     /// <summary> simple GET method serializing the response body implicitly. </summary>
@@ -124,9 +116,8 @@ namespace EvleTo.Rx.Http
       // The false flag differs from the POST and PUT variants, which pass true; its meaning is
       // defined in EvleTo.Http.HttpHelper.
       var request = EvleTo.Http.HttpHelper.GetXmlRequest(uri, "GET", false, headerHandler);
-      var result = Observable.FromAsyncPattern<WebResponse>(request.BeginGetResponse, request.EndGetResponse)()
+      return Observable.FromAsyncPattern<WebResponse>(request.BeginGetResponse, request.EndGetResponse)()
         .Select(r => r.WebResponseAsString());
-      return result;
     }
 
     /// <summary> simple GET method serializing the response body implicitly. </summary>
@@ -136,9 +127,8 @@ namespace EvleTo.Rx.Http
     public static IObservable<string> GetJson(this Uri uri, Action<HttpWebRequest> headerHandler = null)
     {
       var request = EvleTo.Http.HttpHelper.GetJsonRequest(uri, "GET", false, headerHandler);
-      var result = Observable.FromAsyncPattern<WebResponse>(request.BeginGetResponse, request.EndGetResponse)()
+      return Observable.FromAsyncPattern<WebResponse>(request.BeginGetResponse, request.EndGetResponse)()
         .Select(r => r.WebResponseAsString());
-      return result;
     }
 
     /// <summary> 
@@ -187,8 +177,7 @@ namespace EvleTo.Rx.Http
 
       // PUT shares the body-writing path used by POST, including skipping the stream when the body
       // is empty.
-      var result = PrepareBody(body, request);
-      return result;
+      return PrepareBody(body, request);
     }
 
     /// <summary> PUT HTTP method, performing a PUT request. </summary>
@@ -209,8 +198,7 @@ namespace EvleTo.Rx.Http
     {
       var request = EvleTo.Http.HttpHelper.GetXmlRequest(uri, "PUT", true, headerHandler);
 
-      var result = PrepareBody(body, request);
-      return result;
+      return PrepareBody(body, request);
     }
 
     /// <summary> PUT HTTP method, performing a PUT request serializing the body implicitly and deserializing the response implicitly. </summary>
@@ -222,8 +210,7 @@ namespace EvleTo.Rx.Http
     {
       var request = EvleTo.Http.HttpHelper.GetJsonRequest(uri, "PUT", true, headerHandler);
       
-      var result = PrepareBody(body, request);
-      return result;
+      return PrepareBody(body, request);
     }
     #endregion
 
@@ -237,9 +224,8 @@ namespace EvleTo.Rx.Http
     {
       var request = EvleTo.Http.HttpHelper.GetRequest(uri, "DELETE", headerHandler);
       // DELETE never writes a body and only reads the response text.
-      var result = Observable.FromAsyncPattern<WebResponse>(request.BeginGetResponse, request.EndGetResponse)()
+      return Observable.FromAsyncPattern<WebResponse>(request.BeginGetResponse, request.EndGetResponse)()
         .Select(r => r.WebResponseAsString());
-      return result;
     }
     #endregion
   }

@@ -15,8 +15,7 @@ namespace EvleTo.Rx.TypeSafe
     {
       // The serializer runs here, synchronously, before any request is built, so its exceptions
       // are thrown to the caller rather than delivered through the observable.
-      var result = HttpHelper.Post(uri, serializer(body), headerHandler);
-      return result;
+      return HttpHelper.Post(uri, serializer(body), headerHandler);
     }
 
     /// <summary> simple post method honouring the XML serialization attribute. </summary>
@@ -41,8 +40,7 @@ namespace EvleTo.Rx.TypeSafe
       var response = HttpHelper.Post(uri, headerHandler);
       // The deserializer runs once per response text; an exception it throws ends the sequence
       // through OnError.
-      var result = response.Select(s => deserializer(s));
-      return result;
+      return response.Select(s => deserializer(s));
     }
 
     /// <summary> post method without body deserializing the result using XML serialization. </summary>
@@ -50,8 +48,7 @@ namespace EvleTo.Rx.TypeSafe
     {
       // A null body makes PrepareBody skip writing the request stream.
       var response = HttpHelper.PostXml(uri, null, headerHandler);
-      var result = response.Select(s => s.DeserializeXml<RESULT>());
-      return result;
+      return response.Select(s => s.DeserializeXml<RESULT>());
     }
 
     /// <summary> post method without body deserializing the result using JSON serialization. </summary>
@@ -60,8 +57,7 @@ namespace EvleTo.Rx.TypeSafe
       // The handler and errorHandler parameters are never invoked here; the caller must subscribe
       // to the returned observable to receive results or errors.
       var response = HttpHelper.PostJson(uri, null, headerHandler);
-      var result = response.Select(s => s.DeserializeJson<RESULT>());
-      return result;
+      return response.Select(s => s.DeserializeJson<RESULT>());
     }
 
     /// <summary> post method serializing the body and deserializing the result is with the claller supplied custom serializer and deserializer. </summary>
@@ -70,16 +66,14 @@ namespace EvleTo.Rx.TypeSafe
       // Serialization happens eagerly, while deserialization is deferred until the response
       // arrives.
       var response = HttpHelper.Post(uri, serializer(body), headerHandler);
-      var result = response.Select(s => deserializer(s));
-      return result;
+      return response.Select(s => deserializer(s));
     }
 
     /// <summary> post method serializing the body and deserializing the result using XML serialization. </summary>
     public static IObservable<RESULT> PostXml<BODY, RESULT>(this Uri uri, BODY body, Action<System.Net.HttpWebRequest> headerHandler = null)
     {
       var response = HttpHelper.PostXml(uri, body.SerializeXml(), headerHandler);
-      var result = response.Select(s => s.DeserializeXml<RESULT>());
-      return result;
+      return response.Select(s => s.DeserializeXml<RESULT>());
     }
 
     /// <summary> post method serializing the body and deserializing the result using JSON serialization. </summary>
@@ -88,8 +82,7 @@ namespace EvleTo.Rx.TypeSafe
       // Here too, handler and errorHandler go unused; results reach only subscribers of the
       // returned observable.
       var response = HttpHelper.PostJson(uri, body.SerializeJson(), headerHandler);
-      var result = response.Select(s => s.DeserializeJson<RESULT>());
-      return result;
+      return response.Select(s => s.DeserializeJson<RESULT>());
     }
     #endregion
 
@@ -99,25 +92,22 @@ namespace EvleTo.Rx.TypeSafe
     {
       // Resolves to HttpHelper.Get because that is the overload taking a Uri and a header action;
       // a deserializer failure surfaces as OnError.
-      var result = uri.Get(headerHandler)
+      return uri.Get(headerHandler)
         .Select(s => deserializer(s));
-      return result;
     }
 
     /// <summary> simple GET post method honouring the XML deserialization attribute. </summary>
     public static IObservable<RESULT> GetXml<RESULT>(this Uri uri, Action<System.Net.HttpWebRequest> headerHandler = null)
     {
-      var result = uri.GetXml(headerHandler)
+      return uri.GetXml(headerHandler)
         .Select(s => s.DeserializeXml<RESULT>());
-      return result;
     }
 
     /// <summary> simple GET post method honouring the JSON deserialization attribute. </summary>
     public static IObservable<RESULT> GetJson<RESULT>(this Uri uri, Action<System.Net.HttpWebRequest> headerHandler = null)
     {
-      var result = uri.GetJson(headerHandler)
+      return uri.GetJson(headerHandler)
         .Select(s => s.DeserializeJson<RESULT>());
-      return result;
     }
     #endregion
 
@@ -125,8 +115,7 @@ namespace EvleTo.Rx.TypeSafe
     /// <summary> simple PUT post method supporting a custom serializer. </summary>
     public static IObservable<string> Put<BODY>(this Uri uri, BODY body, Func<BODY, string> serializer, Action<System.Net.HttpWebRequest> headerHandler = null)
     {
-      var result = HttpHelper.Put(uri, serializer(body), headerHandler);
-      return result;
+      return HttpHelper.Put(uri, serializer(body), headerHandler);
     }
 
     /// <summary> simple PUT post method honouring the XML serialization attribute. </summary>
@@ -147,24 +136,21 @@ namespace EvleTo.Rx.TypeSafe
       // The handler and errorHandler arguments are not called; only subscribers of the returned
       // sequence receive the deserialized result.
       var response = uri.Put(serializer(body), headerHandler);
-      var result = response.Select(s => deserializer(s));
-      return result;
+      return response.Select(s => deserializer(s));
     }
 
     /// <summary> put method serializing the body and deserializing a result using XML serialization. </summary>
     public static IObservable<RESULT> PutXml<BODY, RESULT>(this Uri uri, BODY body, Action<System.Net.HttpWebRequest> headerHandler = null)
     {
       var response = HttpHelper.PutXml(uri, body.SerializeXml(), headerHandler);
-      var result = response.Select(s => s.DeserializeXml<RESULT>());
-      return result;
+      return response.Select(s => s.DeserializeXml<RESULT>());
     }
 
     /// <summary> put method serializing the body and deserializing the result using JSON serialization. </summary>
     public static IObservable<RESULT> PutJson<BODY, RESULT>(this Uri uri, BODY body, Action<System.Net.HttpWebRequest> headerHandler = null)
     {
       var response = HttpHelper.PutJson(uri, body.SerializeJson(), headerHandler);
-      var result = response.Select(s => s.DeserializeJson<RESULT>());
-      return result;
+      return response.Select(s => s.DeserializeJson<RESULT>());
     }
     #endregion
   }
